@@ -10,6 +10,7 @@ using Windows.Web.Http;
 using System.Reflection;
 using CommonHelper;
 using Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT;
+using MFiles.ArcGIS.Desktop.AddIn.Configuration;
 
 namespace EdgeBrowser
 {

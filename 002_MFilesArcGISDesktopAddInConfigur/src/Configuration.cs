@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using MFiles.VAF;
 using MFiles.VAF.Configuration;
-using MFiles.VAF.Configuration.Domain.Dashboards;
 using MFiles.VAF.Core;
 using MFilesAPI;
 using Newtonsoft.Json;
@@ -67,6 +66,31 @@ namespace MFiles.ArcGIS.Desktop.AddIn.Configuration
         [DataMember(IsRequired = false)]
         [JsonConfEditor(Label = "Open Map Automatically", IsRequired = false, DefaultValue = true, HelpText = "If set to true, the map window opens automatically when logging into M-Files Desktop.")]
         public bool openMapAutomatically = true;
+
+        [DataMember(IsRequired = false)]
+        [JsonConfEditor(Label = "Save Authentication Cookie", IsRequired = false, DefaultValue = false, HelpText = "If set to true, the ArcGIS sign-in token is stored on the client machine and handed back to the map when an object is shown.")]
+        public bool saveAuthenticationCookie = false;
+
+        /// <summary>
+        /// Set on the desktop from the vault's reply; never served.
+        /// </summary>
+        public bool licenceValid;
+
+        /// <summary>
+        /// With an empty type, the JSON of all relationships, handed out as the list; with a type, the
+        /// JSON of the relationship for that external type, or "{}" and null when there is none.
+        /// </summary>
+        public string GetRelationshipAsString(string externalType, out object relationships)
+        {
+            if (string.IsNullOrEmpty(externalType))
+            {
+                relationships = objectTypeRelationships;
+                return JsonConvert.SerializeObject(objectTypeRelationships);
+            }
+
+            relationships = objectTypeRelationships?.FirstOrDefault(x => x.externalType == externalType);
+            return relationships == null ? "{}" : JsonConvert.SerializeObject(relationships);
+        }
     }
 
     /// <summary>
