@@ -118,6 +118,7 @@ namespace EdgeBrowser
                 {
                     // With one monitor the window takes the right half, e.g. a 1920-wide screen
                     // gives x 960, width 960.
+                    StartPosition = FormStartPosition.Manual;
                     var bounds = allScreens[0].Bounds;
                     SetBounds(bounds.Width / 2, bounds.Y, bounds.Width / 2, bounds.Height);
                 }
@@ -205,16 +206,16 @@ namespace EdgeBrowser
                     var items = command.parameters["target"].Split(':');
                     if (items.Length == 2) //objid:externalobjecttype
                     {
-                        var relationshipAsString = WebUtility.UrlEncode(Configuration.GetRelationshipAsString(items[0], out dynamic rels));
+                        var relationshipAsString = WebUtility.UrlEncode(Configuration.GetRelationshipAsString(items[1], out dynamic rels));
 
                         if (rels != null)
                         {
                             viewId = rels.viewId;
                         }
                     }
-                    // The view id is appended only when it stays at -1; a space always separates
-                    // the target from that suffix.
-                    var point = $"{command.parameters["target"]} {(viewId > -1 ? "" : $":{viewId}")}";
+                    // The view id is appended only when a relationship gave one; a space always
+                    // separates the target from that suffix.
+                    var point = $"{command.parameters["target"]} {(viewId > -1 ? $":{viewId}" : "")}";
                     MapClicked(point);
                 }
                 else if (command.command.Equals("SetCookie"))
