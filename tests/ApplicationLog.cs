@@ -30,6 +30,10 @@ namespace Tests
         /// <summary>Each entry as "EntryType: message".</summary>
         public static string[] Entries()
         {
+            if (!EventLog.Exists("Application"))
+            {
+                return new string[0];
+            }
             return new EventLog("Application").Entries.Cast<EventLogEntry>()
                 .Select(e => e.EntryType + ": " + e.Message).ToArray();
         }
