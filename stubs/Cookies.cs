@@ -43,8 +43,13 @@ namespace Windows.Web.Http
 
 namespace Windows.Web.Http.Filters
 {
-    public class HttpBaseProtocolFilter
+    // Disposable like the system's filter; this one holds no handle, so Dispose releases nothing.
+    public class HttpBaseProtocolFilter : IDisposable
     {
         public HttpCookieManager CookieManager { get; } = new HttpCookieManager();
+
+        public void Dispose()
+        {
+        }
     }
 }

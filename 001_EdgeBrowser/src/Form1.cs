@@ -225,12 +225,13 @@ namespace EdgeBrowser
                     if (Configuration.saveAuthenticationCookie)
                     {
                         var uri = new Uri(Configuration.portalUrl);
-                        var httpFilter = new HttpBaseProtocolFilter();
+                        using (var httpFilter = new HttpBaseProtocolFilter())
+                        {
+                            var httpCookie = new HttpCookie("M-Files.ArcGIS.access", uri.Host, "/");
+                            httpCookie.Value = command.parameters["token"];
 
-                        var httpCookie = new HttpCookie("M-Files.ArcGIS.access", uri.Host, "/");
-                        httpCookie.Value = command.parameters["token"];
-
-                        httpFilter.CookieManager.SetCookie(httpCookie);
+                            httpFilter.CookieManager.SetCookie(httpCookie);
+                        }
                     }
                 }
                 else if (command.command.Equals("ReportMessage"))
@@ -356,14 +357,15 @@ namespace EdgeBrowser
                 if (Configuration.saveAuthenticationCookie)
                 {
                     var hostPartOfUri = new Uri(uri);
-                    var cookieManager = new HttpBaseProtocolFilter();
+                    using (var cookieManager = new HttpBaseProtocolFilter())
+                    {
+                        var allCookies = cookieManager.CookieManager.GetCookies(hostPartOfUri);
 
-                    var allCookies = cookieManager.CookieManager.GetCookies(hostPartOfUri);
+                        var desiredCookie = allCookies.Where(x => x.Name.Equals(cookieName)).FirstOrDefault();
+                        Helper.WriteToApplicationLog("Found cookie '" + desiredCookie?.Name + "'", EventLogEntryType.Information, FullLogging);
 
-                    var desiredCookie = allCookies.Where(x => x.Name.Equals(cookieName)).FirstOrDefault();
-                    Helper.WriteToApplicationLog("Found cookie '" + desiredCookie?.Name + "'", EventLogEntryType.Information, FullLogging);
-
-                    return desiredCookie?.Value;
+                        return desiredCookie?.Value;
+                    }
                 }
                 return null;
             }
