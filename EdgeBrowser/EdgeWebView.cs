@@ -28,8 +28,8 @@ namespace EdgeBrowser
         private IntPtr MFilesWindowHandle { get; set; }
 
         /// <summary>
-        /// Name of the sign-in cookie that NavigateToObjectID reads back; SetCookie in ScriptNotify
-        /// writes the same name as a literal, so both must stay in step.
+        /// Name of the sign-in cookie that SetCookie in ScriptNotify writes and NavigateToObjectID
+        /// reads back.
         /// </summary>
         private string ArcGISCookieName = "M-Files.ArcGIS.access";
 
@@ -227,7 +227,7 @@ namespace EdgeBrowser
                         var uri = new Uri(Configuration.portalUrl);
                         using (var httpFilter = new HttpBaseProtocolFilter())
                         {
-                            var httpCookie = new HttpCookie("M-Files.ArcGIS.access", uri.Host, "/");
+                            var httpCookie = new HttpCookie(ArcGISCookieName, uri.Host, "/");
                             httpCookie.Value = command.parameters["token"];
 
                             httpFilter.CookieManager.SetCookie(httpCookie);
