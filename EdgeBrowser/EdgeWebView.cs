@@ -309,12 +309,12 @@ namespace EdgeBrowser
                 // relationships object are sent.
                 if (string.IsNullOrWhiteSpace(externalObjectType) && !(string.IsNullOrWhiteSpace(xCoordinate) || string.IsNullOrWhiteSpace(yCoordinate)))
                 {
-                    const string NON_EXPIRING_RELATIONSHIPS = "{}";
-                    const string COOKIE_HACK = "null";
+                    const string EMPTY_RELATIONSHIPS = "{}";
+                    const string NO_COOKIE = "null";
 
                     string[] paramString =
                         {
-                    objectId + ":" + externalObjectType + ":" + COOKIE_HACK + ":" + NON_EXPIRING_RELATIONSHIPS + ":" + xCoordinate + "&" + yCoordinate
+                    objectId + ":" + externalObjectType + ":" + NO_COOKIE + ":" + EMPTY_RELATIONSHIPS + ":" + xCoordinate + "&" + yCoordinate
                 };
 
                     Helper.WriteToApplicationLog("Navigating to ObjectID '" + paramString[0] + "'", EventLogEntryType.Information, FullLogging);
@@ -357,9 +357,9 @@ namespace EdgeBrowser
                 if (Configuration.saveAuthenticationCookie)
                 {
                     var hostPartOfUri = new Uri(uri);
-                    using (var cookieManager = new HttpBaseProtocolFilter())
+                    using (var httpFilter = new HttpBaseProtocolFilter())
                     {
-                        var allCookies = cookieManager.CookieManager.GetCookies(hostPartOfUri);
+                        var allCookies = httpFilter.CookieManager.GetCookies(hostPartOfUri);
 
                         var desiredCookie = allCookies.Where(x => x.Name.Equals(cookieName)).FirstOrDefault();
                         Helper.WriteToApplicationLog("Found cookie '" + desiredCookie?.Name + "'", EventLogEntryType.Information, FullLogging);
