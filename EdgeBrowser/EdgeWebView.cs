@@ -126,8 +126,8 @@ namespace EdgeBrowser
                 FullLogging = fullLogging;
                 Configuration = configuration;
 
-                // Show runs before FullLogging-dependent setup completes only in order;
-                // FullLogging and Configuration are already assigned above it.
+                // The window shows before script notify is enabled below; FullLogging and
+                // Configuration are already assigned.
                 if(Configuration.openMapAutomatically)
                 {
                     Show();
@@ -206,7 +206,7 @@ namespace EdgeBrowser
                     var items = command.parameters["target"].Split(':');
                     if (items.Length == 2) //objid:externalobjecttype
                     {
-                        var relationshipAsString = WebUtility.UrlEncode(Configuration.GetRelationshipAsString(items[1], out dynamic rels));
+                        Configuration.GetRelationshipAsString(items[1], out dynamic rels);
 
                         if (rels != null)
                         {
